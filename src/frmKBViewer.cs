@@ -42,6 +42,7 @@ namespace DormeVan.WinKB
 		public frmKBViewer()
 		{
 			InitializeComponent();
+			this.UTItem.DrawFilter = UltraTree_DropHightLight_DrawFilter;
 		}
 
 		protected override void Dispose( bool disposing )
@@ -449,9 +450,14 @@ namespace DormeVan.WinKB
 		#endregion
 
 		[STAThreadAttribute]
-		private static void Main() 
+		private static void Main(string[] args) 
 		{
-			System.Windows.Forms.Application.Run(new frmKBViewer());
+			// The start hands its arguments on as the opener would: the mode, then the topic key
+			// or control name.
+			frmKBViewer form = new frmKBViewer();
+			if (args.Length > 0) form.parm1 = args[0];
+			if (args.Length > 1) form.parm2 = args[1];
+			System.Windows.Forms.Application.Run(form);
 		}
 
 		private void frmKBViewer_Load(object sender, System.EventArgs e)
@@ -567,9 +573,7 @@ namespace DormeVan.WinKB
 			// node has no parent. It needs an active node to exist.
 			TreeNodesCollection siblings = this.UTItem.ActiveNode.Parent==null ? this.UTItem.Nodes : this.UTItem.ActiveNode.Parent.Nodes;
 			siblings.Add(node);
-			// The Tag is set before selecting, so the AfterSelect handler first saves the current
-			// text under the new key rather than under the previous topic.
-			this.RTBViewer.Tag=node.Key;
+			// Selecting it lets the AfterSelect handler keep the previous topic's text first.
 			node.Selected=true;
 			node.BeginEdit();
 		}
@@ -796,6 +800,10 @@ namespace DormeVan.WinKB
 				case "SBItalic":
 					if (RTBViewer.SelectionFont != null)
 						RTBViewer.SelectionFont = new Font(RTBViewer.SelectionFont, RTBViewer.SelectionFont.Style ^ FontStyle.Italic);
+					break;
+				case "SBUnderline":
+					if (RTBViewer.SelectionFont != null)
+						RTBViewer.SelectionFont = new Font(RTBViewer.SelectionFont, RTBViewer.SelectionFont.Style ^ FontStyle.Underline);
 					break;
 				case "SBStrikeout":
 					if (RTBViewer.SelectionFont != null)

@@ -152,8 +152,7 @@ namespace Infragistics.Win.UltraWinTree
 		/// </summary>
 		public void Reposition(TreeNodesCollection nodes)
 		{
-			Remove();
-			nodes.Add(this);
+			Move(() => nodes.Add(this));
 		}
 
 		/// <summary>
@@ -162,9 +161,20 @@ namespace Infragistics.Win.UltraWinTree
 		public void Reposition(UltraTreeNode node, NodePosition position)
 		{
 			UltraTree tree = node.Tree;
-			Remove();
-			TreeNodesCollection siblings = node.Parent == null ? tree.Nodes : node.Parent.Nodes;
-			siblings.Insert(node.Index + (position == NodePosition.Next ? 1 : 0), this);
+			Move(() => (node.Parent == null ? tree.Nodes : node.Parent.Nodes).Insert(node.Index + (position == NodePosition.Next ? 1 : 0), this));
+		}
+
+		/// <summary>
+		/// A moved node keeps the tree's selection as it was.
+		/// </summary>
+		private void Move(Action insert)
+		{
+			UltraTree tree = Tree;
+			UltraTreeNode[] selected = tree.SelectedNodes.ToArray();
+			base.Remove();
+			insert();
+			tree.SelectedNodes.Clear();
+			tree.SelectedNodes.AddRange(selected);
 		}
 	}
 
