@@ -609,6 +609,8 @@ namespace DormeVan.WinKB
 				}
 			}
 
+			// The body on screen is the deleted topic's: no later switch or save may write it back.
+			if(DormeVan.Common.GHelper.GetDBString(this.RTBViewer.Tag)==key) this.RTBViewer.Tag=null;
 			this.UTItem.ActiveNode.Remove();
 		}
 
