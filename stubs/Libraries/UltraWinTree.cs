@@ -140,6 +140,15 @@ namespace Infragistics.Win.UltraWinTree
 			}
 		}
 
+		/// <summary>
+		/// Lets the user type the node's text in place; only this starts an edit.
+		/// </summary>
+		public new void BeginEdit()
+		{
+			Tree.EditRequested = true;
+			base.BeginEdit();
+		}
+
 		public new void Remove()
 		{
 			if (Tree != null)
@@ -190,6 +199,7 @@ namespace Infragistics.Win.UltraWinTree
 
 		public new TreeNodesCollection Nodes { get; private set; }
 		public SelectedNodesCollection SelectedNodes { get; private set; }
+		internal bool EditRequested;
 		public ITreeNodeDrawFilter DrawFilter;
 
 		public UltraTreeNode ActiveNode
@@ -233,6 +243,13 @@ namespace Infragistics.Win.UltraWinTree
 				SelectedNodes.Add((UltraTreeNode)e.Node);
 			Invalidate();
 			OnSelectionChanged();
+		}
+
+		protected override void OnBeforeLabelEdit(NodeLabelEditEventArgs e)
+		{
+			e.CancelEdit = !EditRequested;
+			EditRequested = false;
+			base.OnBeforeLabelEdit(e);
 		}
 
 		protected override void OnAfterSelect(TreeViewEventArgs e)
