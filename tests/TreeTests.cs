@@ -23,8 +23,10 @@ namespace WinKB.Tests
 			{
 				UltraTree tree = Stand.Get<UltraTree>(form, "UTItem");
 				tree.GetNodeByKey("1").Selected = true;
+				Stand.Get<RichTextBox>(form, "RTBViewer").Text = "one";
 				Stand.Call(form, "MINewItem_Click", null, null);
 				UltraTreeNode sibling = tree.ActiveNode;
+				Assert.Equal("", Stand.Get<RichTextBox>(form, "RTBViewer").Text);
 				Assert.NotEqual("1", sibling.Key);
 				Assert.True(sibling.IsEditing);
 				sibling.EndEdit(true);
@@ -36,6 +38,8 @@ namespace WinKB.Tests
 				tree.GetNodeByKey("3").Selected = true;
 				Stand.Call(form, "MIDeleteItem_Click", null, null);
 				Assert.Equal("A;B(B1);N(;)", Stand.Outline(tree.Nodes));
+				tree.GetNodeByKey("1").Selected = true;
+				Assert.Equal("one", Stand.Get<RichTextBox>(form, "RTBViewer").Text.Trim());
 				Assert.Single(Stand.Get<DataSet>(form, "dsKBItem").Tables["KBItem"].Select("KBItemID='3'", "", DataViewRowState.Deleted));
 				Assert.Single(Stand.Get<DataSet>(form, "dsKBItemContent").Tables["KBItemContent"].Select("KBItemID='3'", "", DataViewRowState.Deleted));
 			}
