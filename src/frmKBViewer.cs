@@ -569,9 +569,9 @@ namespace DormeVan.WinKB
 		{
 			UltraTreeNode node = new UltraTreeNode();
 			node.Key=WSLayer.NextKBItemID();
-			// The new topic is placed as a sibling of the active node, at the root when the active
-			// node has no parent. It needs an active node to exist.
-			TreeNodesCollection siblings = this.UTItem.ActiveNode.Parent==null ? this.UTItem.Nodes : this.UTItem.ActiveNode.Parent.Nodes;
+			// The new topic is placed as a sibling of the active node, at the root when there is no
+			// active node or it has no parent.
+			TreeNodesCollection siblings = this.UTItem.ActiveNode==null || this.UTItem.ActiveNode.Parent==null ? this.UTItem.Nodes : this.UTItem.ActiveNode.Parent.Nodes;
 			siblings.Add(node);
 			// Selecting it lets the AfterSelect handler keep the previous topic's text first.
 			node.Selected=true;
@@ -582,12 +582,13 @@ namespace DormeVan.WinKB
 		{
 			UltraTreeNode node = new UltraTreeNode();
 			node.Key=WSLayer.NextKBItemID();
-			this.UTItem.ActiveNode.Nodes.Add(node);
+			(this.UTItem.ActiveNode==null ? this.UTItem.Nodes : this.UTItem.ActiveNode.Nodes).Add(node);
 			node.BeginEdit();
 		}
 
 		private void MIDeleteItem_Click(object sender, System.EventArgs e)
 		{
+			if(this.UTItem.ActiveNode==null) return;
 			string key=this.UTItem.ActiveNode.Key;
 			DataRow[] Rows=dsKBItem.Tables["KBItem"].Select("KBItemID='"+key+"'");
 			// The node is removed from the tree after its rows are marked, but its child nodes are
@@ -616,7 +617,7 @@ namespace DormeVan.WinKB
 
 		private void MIRename_Click(object sender, System.EventArgs e)
 		{
-			this.UTItem.ActiveNode.BeginEdit();
+			if(this.UTItem.ActiveNode!=null) this.UTItem.ActiveNode.BeginEdit();
 		}
 
 		#region 拖拽节点

@@ -43,6 +43,19 @@ namespace WinKB.Tests
 				Assert.Single(Stand.Get<DataSet>(form, "dsKBItem").Tables["KBItem"].Select("KBItemID='3'", "", DataViewRowState.Deleted));
 				Assert.Single(Stand.Get<DataSet>(form, "dsKBItemContent").Tables["KBItemContent"].Select("KBItemID='3'", "", DataViewRowState.Deleted));
 			}
+			// An empty knowledge base, with no active topic, gets its first topics at the root.
+			Stand.Reset("");
+			using (frmKBViewer form = Stand.Open("M", null))
+			{
+				UltraTree tree = Stand.Get<UltraTree>(form, "UTItem");
+				Stand.Call(form, "MIDeleteItem_Click", null, null);
+				Stand.Call(form, "MIRename_Click", null, null);
+				Stand.Call(form, "MINewSubItem_Click", null, null);
+				Stand.Call(form, "MINewItem_Click", null, null);
+				tree.ActiveNode.EndEdit(true);
+				tree.ActiveNode.Text = "N";
+				Assert.Equal(";N", Stand.Outline(tree.Nodes));
+			}
 		}
 
 		static DragEventArgs Drag(UltraTree tree, UltraTreeNode target, int dy)
