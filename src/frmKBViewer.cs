@@ -836,8 +836,9 @@ namespace DormeVan.WinKB
 				dsKBItem=new DormeVan.Common.Data.KBItemData();
 			SaveNodes(this.UTItem.Nodes);
 			// The text currently on screen is stored before the upload, because it is only written
-			// to the cache when the selection changes.
-			SetRtfItem(DormeVan.Common.GHelper.GetDBString(this.RTBViewer.Tag),this.RTBViewer.Rtf);
+			// to the cache when the selection changes. An empty Tag means no topic is shown.
+			string key=DormeVan.Common.GHelper.GetDBString(this.RTBViewer.Tag);
+			if(key!="") SetRtfItem(key,this.RTBViewer.Rtf);
 			// The content is saved only when the item save succeeds. Changes are accepted locally
 			// only after both calls succeed, so a failed save keeps the pending changes for a
 			// retry.
@@ -845,10 +846,11 @@ namespace DormeVan.WinKB
 			{
 				dsKBItem.AcceptChanges();
 				dsKBItemContent.AcceptChanges();
-				// Mode "B" binds the topic that is active at save time to controlName. An existing
-				// binding row is updated, otherwise a new one is added. After a successful binding
-				// the mode is cleared, so later saves don't rebind.
-				if(mode=="B") 
+				// Mode "B" binds the topic that is active at save time to controlName; with no
+				// active topic the binding waits for a later save. An existing binding row is
+				// updated, otherwise a new one is added. After a successful binding the mode is
+				// cleared, so later saves don't rebind.
+				if(mode=="B" && this.UTItem.ActiveNode!=null) 
 				{
 					DataSet ts=WSLayer.GetKBControlByCondition(" WHERE ControlName='" + EscapeSqlValue(controlName)+"'");
 					if(ts.Tables["KBControl"].Rows.Count>0)

@@ -66,6 +66,8 @@ namespace WinKB.Tests
 			Stand.Reset(Seed);
 			using (frmKBViewer form = Stand.Open("B", "Ctl1"))
 			{
+				Assert.Equal("提示: 保存成功!", Save(form));
+				Assert.Equal("B", Stand.Get<string>(form, "mode"));
 				Stand.Get<UltraTree>(form, "UTItem").GetNodeByKey("2").Selected = true;
 				Assert.Equal("提示: 保存成功!", Save(form));
 				Assert.Equal("2", Stand.Scalar("SELECT KBItemID FROM KBControl WHERE ControlName = 'Ctl1'"));
