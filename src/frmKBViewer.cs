@@ -1016,18 +1016,20 @@ namespace DormeVan.WinKB
 						if( this.RTBViewer.SelectionFont != null )
 						{
 							Infragistics.Win.UltraWinToolbars.FontListTool TB_FontFamily=(Infragistics.Win.UltraWinToolbars.FontListTool)this.UTM.Tools["CBFontList"];
-							// Only the family changes. The point size of the current selection is
-							// kept, and the style flags are not carried over.
-							RTBViewer.SelectionFont = new Font(DormeVan.Common.GHelper.GetDBString(TB_FontFamily.Value), RTBViewer.SelectionFont.SizeInPoints);
+							// Only the family changes. The point size and the style flags of the
+							// current selection are kept.
+							RTBViewer.SelectionFont = new Font(DormeVan.Common.GHelper.GetDBString(TB_FontFamily.Value), RTBViewer.SelectionFont.SizeInPoints, RTBViewer.SelectionFont.Style);
 						}
 						break;
 					case "CBFontSize":
 						if( this.RTBViewer.SelectionFont != null )
 						{
 							Infragistics.Win.UltraWinToolbars.ComboBoxTool TB_FontSize=(Infragistics.Win.UltraWinToolbars.ComboBoxTool)this.UTM.Tools["CBFontSize"];
-							// float.Parse uses the current culture, and a typed value that is not
-							// a number throws here.
-							RTBViewer.SelectionFont = new Font(RTBViewer.SelectionFont.FontFamily.Name, float.Parse(DormeVan.Common.GHelper.GetDBString(TB_FontSize.Value)));
+							// The size is read in the current culture. A typed value that is not a
+							// positive number leaves the text as it is; the style flags are kept.
+							float size;
+							if(float.TryParse(DormeVan.Common.GHelper.GetDBString(TB_FontSize.Value), out size) && size>0)
+								RTBViewer.SelectionFont = new Font(RTBViewer.SelectionFont.FontFamily.Name, size, RTBViewer.SelectionFont.Style);
 						}
 						break;
 					case "PCPFontColor":

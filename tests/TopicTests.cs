@@ -73,9 +73,11 @@ namespace WinKB.Tests
 				Assert.False(((StateButtonTool)manager.Tools["SBCenter"]).Checked);
 
 				((ComboBoxTool)manager.Tools["CBFontSize"]).Value = "20";
+				((ComboBoxTool)manager.Tools["CBFontSize"]).Value = "abc";
 				((ComboBoxTool)manager.Tools["CBFontList"]).Value = FontFamily.GenericSerif.Name;
 				((PopupColorPickerTool)manager.Tools["PCPFontColor"]).SelectedColor = Color.Red;
 				Assert.Equal(20f, body.SelectionFont.SizeInPoints);
+				Assert.True(body.SelectionFont.Bold);
 				Assert.Equal(FontFamily.GenericSerif.Name, body.SelectionFont.Name);
 				Assert.Equal(Color.Red.ToArgb(), body.SelectionColor.ToArgb());
 
