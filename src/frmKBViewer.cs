@@ -1050,10 +1050,9 @@ namespace DormeVan.WinKB
 			{
 				int lineNumber=this.RTBViewer.GetLineFromCharIndex(this.RTBViewer.SelectionStart);
 				// Finds the last newline before the caret to get a 1-based column. At
-				// SelectionStart 0 the search starts at index 0, and on an empty text it returns
-				// -1, giving column 1. Example: text "ab\ncd" with the caret at 5 finds the
-				// newline at 2, so the column is 3.
-				int column=this.RTBViewer.Text.LastIndexOf("\n",this.RTBViewer.SelectionStart==0?0:this.RTBViewer.SelectionStart-1);
+				// SelectionStart 0 there is none, giving column 1. Example: text "ab\ncd" with the
+				// caret at 5 finds the newline at 2, so the column is 3.
+				int column=this.RTBViewer.SelectionStart==0?-1:this.RTBViewer.Text.LastIndexOf("\n",this.RTBViewer.SelectionStart-1);
 				column=this.RTBViewer.SelectionStart-column;
 				ultraStatusBar1.Panels["PNLPosition"].Text=string.Format("行 {0}   列 {1}",lineNumber+1,column);
 			}

@@ -40,6 +40,10 @@ namespace WinKB.Tests
 				Assert.Equal("edited", body.Text.Trim());
 				body.Select(2, 0);
 				Assert.Equal("行 1   列 3", Stand.Get<Infragistics.Win.UltraWinStatusBar.UltraStatusBar>(form, "ultraStatusBar1").Panels["PNLPosition"].Text);
+				body.Text = "\nab";
+				body.Select(1, 0);
+				body.Select(0, 0);
+				Assert.Equal("行 1   列 1", Stand.Get<Infragistics.Win.UltraWinStatusBar.UltraStatusBar>(form, "ultraStatusBar1").Panels["PNLPosition"].Text);
 			}
 		}
 
