@@ -740,10 +740,9 @@ namespace DormeVan.WinKB
 
         private bool IsContinentNode(UltraTreeNode Node)
         {
-            string key=Node.Key;
             // The key prefix before the first ':' marks the node kind. A key without ':' compares
             // as the whole key.
-            return key.Split(':')[0] == "Continent";
+            return Node.Key.Split(':')[0] == "Continent";
 		}
 
         private bool IsContinentNodeSelected(UltraTree tree)

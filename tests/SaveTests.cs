@@ -8,7 +8,7 @@ using Xunit;
 namespace WinKB.Tests
 {
 	/// <summary>
-	/// Jobs 7 and 8: saving the topics and binding a topic to a control.
+	/// Saving the topics and binding a topic to a control.
 	/// </summary>
 	public class SaveTests
 	{

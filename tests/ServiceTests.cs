@@ -7,7 +7,7 @@ using Xunit;
 namespace WinKB.Tests
 {
 	/// <summary>
-	/// Jobs 10, 11 and 12: web-service failures, the service address and load failure reports.
+	/// Web-service failures, the service address and load failure reports.
 	/// </summary>
 	public class ServiceTests
 	{

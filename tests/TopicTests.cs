@@ -9,7 +9,7 @@ using Xunit;
 namespace WinKB.Tests
 {
 	/// <summary>
-	/// Jobs 3, 4 and 9: reading a topic, formatting its body, closing.
+	/// Reading a topic, formatting its body, closing.
 	/// </summary>
 	public class TopicTests
 	{

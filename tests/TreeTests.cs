@@ -8,7 +8,7 @@ using Xunit;
 namespace WinKB.Tests
 {
 	/// <summary>
-	/// Jobs 5 and 6: the context menu's edits and dragging topics.
+	/// The context menu's edits and dragging topics.
 	/// </summary>
 	public class TreeTests
 	{
